@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -22,16 +22,11 @@ namespace eetw
             {
                 aes.Key = key.GetBytes(32);
                 aes.GenerateIV();
-                using (MemoryStream ms = new MemoryStream())
+                using (ICryptoTransform encryptor = aes.CreateEncryptor())
                 {
-                    ms.Write(key.Salt, 0, SaltSize);
-                    ms.Write(aes.IV, 0, aes.IV.Length);
-                    using (CryptoStream cs = new CryptoStream(ms, aes.CreateEncryptor(), CryptoStreamMode.Write))
-                    {
-                        byte[] plain = Encoding.UTF8.GetBytes(text);
-                        cs.Write(plain, 0, plain.Length);
-                    }
-                    return Convert.ToBase64String(ms.ToArray());
+                    byte[] plain = Encoding.UTF8.GetBytes(text);
+                    byte[] cipher = encryptor.TransformFinalBlock(plain, 0, plain.Length);
+                    return Convert.ToBase64String(key.Salt.Concat(aes.IV).Concat(cipher).ToArray());
                 }
             }
         }
