@@ -207,6 +207,7 @@ namespace eetw
                         break;
                     }
                 }
+                reader.Close();
             }
             catch(Exception ex)
             {
@@ -470,7 +471,7 @@ namespace eetw
             // space. An optional field absent from the data file is then left out of the message
             // rather than sent empty.
             src = Regex.Replace(src, " [a-z_0-9]+=\"\\$\\{[0-9_a-z]+\\}\"", "");
-            src = Regex.Replace(src, "\\$\\{[a-b_0-9]+\\}", "");
+            src = Regex.Replace(src, "\\$\\{[a-z_0-9]+\\}", "");
             return src;
         }
 

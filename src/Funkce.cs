@@ -69,6 +69,7 @@ namespace eetw
             textBox.Size = new Size(size.Width - 10, 23);
             textBox.Location = new Point(5, 25);
             textBox.Text = input;
+            textBox.UseSystemPasswordChar = true;
             inputBox.Controls.Add(textBox);
 
             Button okButton = new Button();
@@ -96,11 +97,13 @@ namespace eetw
             if (result == DialogResult.OK)
             {
                 input = textBox.Text;
+                inputBox.Dispose();
                 return result;
             }
             else
             {
                 input = "";
+                inputBox.Dispose();
                 return result;
             }
         }
