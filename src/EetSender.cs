@@ -8,7 +8,6 @@ using System.Net;
 using System.Windows.Forms;
 using System.Xml;
 using System.Text.RegularExpressions;
-using System.Text;
 
 namespace eetw
 {
