@@ -369,7 +369,7 @@ namespace eetw
                     src = src.Replace("${dat_odesl}", Receipt.dat_odesl);
 
                 if (Receipt.uuid_zpravy != null)
-                    src = src.Replace("${uuid_zpravy}", Receipt.uuid_zpravy.ToString());
+                    src = src.Replace("${uuid_zpravy}", Receipt.uuid_zpravy);
 
                 if (Receipt.dic_popl != null)
                     src = src.Replace("${dic_popl}", Receipt.dic_popl);
@@ -507,7 +507,7 @@ namespace eetw
             catch (Exception ex)
             {
                 Helpers.Log("Chyba při odesílání dat");
-                Helpers.Log(ex.Message.ToString());
+                Helpers.Log(ex.Message);
                 return null;
             }
         }
